@@ -56,16 +56,8 @@ namespace VisualStudioSolutionUploader
 			// %TEMP%\Blog, so the archive has a single top-level folder.
 			string tempPath = Path.Combine(tempPathToStoreDirectory, currentDirectoryName);
 
-			// now copy
+			// now copy, with all the sub directories
 			ProcessDirectory(directory, tempPath, filterList, true);
-
-			// now the sub directories
-			string[] subDirectories = Directory.GetDirectories(directory);
-
-			// Only one level of subdirectories is walked: each child is copied flat by
-			// ProcessDirectory, so files nested two or more levels deep are never copied.
-			foreach (string subDirectory in subDirectories)
-				ProcessDirectory(subDirectory, Path.Combine(tempPath, Path.GetFileName(subDirectory)), filterList, false);
 
 			// return the complete temp path
 			return tempPath;
@@ -78,7 +70,7 @@ namespace VisualStudioSolutionUploader
 		private void ProcessDirectory(string dir, string tempPathToStoreDirectory, string filterList, bool root)
 		{
 			// only create if does not exist
-			if (IsValid(dir, filterList))
+			if (root || IsValid(dir, filterList))
 			{
 				if (!Directory.Exists(tempPathToStoreDirectory))
 					Directory.CreateDirectory(tempPathToStoreDirectory);
@@ -91,8 +83,6 @@ namespace VisualStudioSolutionUploader
 			}
 
 
-			// Files are still read from dir when the root name is filtered and its target was not
-			// created here, so File.Copy relies on that directory already existing.
 			string[] files = Directory.GetFiles(dir);
 			foreach (string file in files)
 			{		
@@ -100,6 +90,11 @@ namespace VisualStudioSolutionUploader
 				if (IsValid(filename, filterList))
 					File.Copy(file, Path.Combine(tempPathToStoreDirectory, filename), true);
 			}
+
+			// now the sub directories, each walked the same way
+			string[] subDirectories = Directory.GetDirectories(dir);
+			foreach (string subDirectory in subDirectories)
+				ProcessDirectory(subDirectory, Path.Combine(tempPathToStoreDirectory, Path.GetFileName(subDirectory)), filterList, false);
 		}
 
 		/// <summary>

@@ -145,7 +145,7 @@ namespace VisualStudioSolutionUploader.Tests
             SmartContent content = Insert(Fill(WriteFiles(folder + "/A.sln", folder + "/A.suo", folder + "/bin/x.dll",
                 folder + "/A/A.cs", folder + "/A/obj/x.cs", folder + "/A/Sub/Deep/B.cs", folder + "/A/Sub/Deep/B.suo"), true, false));
             m_plugin.GeneratePublishHtml(content, null);
-            Assert.Equal(new[] { "A.sln", "A/A.cs", "A/Sub/Deep/B.cs" }, Entries(content, 0));
+            Assert.Equal(new[] { "A.sln", "A/A.cs", "A/Sub/", "A/Sub/Deep/B.cs" }, Entries(content, 0));
         }
 
         [Fact]
