@@ -20,7 +20,7 @@ namespace VisualStudioSolutionUploader
             ClientSize = new Size(400, 90);
 
             Label label = new Label();
-            label.Text = "Clean filter (names or endings separated by ';', e.g. bin;obj;.suo;.user):";
+            label.Text = "Clean filter (e.g. bin;obj;.suo;.user):";
             label.SetBounds(8, 8, 384, 20);
             m_cleanFilter.Text = settings.CleanFilter;
             m_cleanFilter.SetBounds(8, 30, 384, 24);

@@ -128,12 +128,15 @@ namespace VisualStudioSolutionUploader.Tests
         }
 
         [Fact]
-        public void Publish_AttachesTheWholeSolutionTreeAndLinksIt()
+        public void Publish_AttachesTheWholeSolutionTreeAndLinksItButNothingWithNoSolution()
         {
             SmartContent content = Insert(Fill(WriteFiles("Blog/Blog.sln", "Blog/Blog/Program.cs", "Blog/Blog/Properties/AssemblyInfo.cs"), false, false));
             string html = m_plugin.GeneratePublishHtml(content, null);
             Assert.Equal(new[] { "Blog.sln", "Blog/Program.cs", "Blog/Properties/AssemblyInfo.cs" }, Entries(content, 0));
             Assert.Equal(string.Format("<p>Download Solution - <a href=\"{0}\">Blog.zip</a></p>", content.Files.GetUri("Blog.zip")), html);
+            content = new SmartContent();
+            Assert.Equal("</p>", m_plugin.GeneratePublishHtml(content, null));
+            Assert.Empty(content.Files.Filenames);
         }
 
         [Theory]
@@ -146,14 +149,6 @@ namespace VisualStudioSolutionUploader.Tests
                 folder + "/A/A.cs", folder + "/A/obj/x.cs", folder + "/A/Sub/Deep/B.cs", folder + "/A/Sub/Deep/B.suo"), true, false));
             m_plugin.GeneratePublishHtml(content, null);
             Assert.Equal(new[] { "A.sln", "A/A.cs", "A/Sub/", "A/Sub/Deep/B.cs" }, Entries(content, 0));
-        }
-
-        [Fact]
-        public void Publish_WithNoSolutionAttachesNothing()
-        {
-            SmartContent content = new SmartContent();
-            Assert.Equal("</p>", m_plugin.GeneratePublishHtml(content, null));
-            Assert.Empty(content.Files.Filenames);
         }
 
         [Fact]

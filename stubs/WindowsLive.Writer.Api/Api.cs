@@ -12,10 +12,7 @@ namespace WindowsLive.Writer.Api
     {
         public WriterPluginAttribute(string id, string name) { Name = name; }
 
-        public string Name;
-        public string ImagePath;
-        public string PublisherUrl;
-        public string Description;
+        public string Name, ImagePath, PublisherUrl, Description;
         public bool HasEditableOptions;
     }
 
@@ -44,9 +41,6 @@ namespace WindowsLive.Writer.Api
 
     public interface ISmartContentEditorSite { }
 
-    /// <summary>
-    /// The sidebar control that shows and edits the selected content.
-    /// </summary>
     public class SmartContentEditor : UserControl
     {
         private ISmartContent m_selectedContent;
@@ -79,9 +73,6 @@ namespace WindowsLive.Writer.Api
         public abstract SmartContentEditor CreateEditor(ISmartContentEditorSite editorSite);
     }
 
-    /// <summary>
-    /// Named values held in memory.
-    /// </summary>
     public class PropertyStore : IProperties
     {
         private Dictionary<string, object> m_values = new Dictionary<string, object>();
