@@ -165,8 +165,8 @@ namespace VisualStudioSolutionUploader
 				msBuildPath,
 				msBuildArguments);
 			// The working directory does not decide where MSBuild puts output, because the
-			// solution path is absolute; the output is collected from the solution's bin folder
-			// afterwards.
+			// solution path is absolute; the output is collected from each bin folder under the
+			// solution's folder afterwards.
 			info.WorkingDirectory = tempBuildFilename;
 			info.CreateNoWindow = true;
 			info.WindowStyle = ProcessWindowStyle.Hidden;
@@ -191,8 +191,9 @@ namespace VisualStudioSolutionUploader
 					debugBuild.WaitForExit();
 			}
 
-			// now toss it all into temp and return a path to it
-			CopyBuildToTemp(Path.Combine(Path.GetDirectoryName(settings.SelectedSolution), "bin"), tempBuildFilename);
+			// now toss it all into temp and return a path to it; each project builds into its own bin
+			foreach (string binDirectory in Directory.GetDirectories(Path.GetDirectoryName(settings.SelectedSolution), "bin", SearchOption.AllDirectories))
+				CopyBuildToTemp(binDirectory, tempBuildFilename);
 
 			// update user profile
 			settings.BuildPath = tempBuildFilename;

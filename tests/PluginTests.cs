@@ -151,14 +151,19 @@ namespace VisualStudioSolutionUploader.Tests
             Assert.Equal(new[] { "A.sln", "A/A.cs", "A/Sub/", "A/Sub/Deep/B.cs" }, Entries(content, 0));
         }
 
-        [Fact]
-        public void PublishWithBuild_AttachesReleaseAndDebugBinariesSecond()
+        [Theory]
+        [InlineData("Tiny/Tiny.csproj")]
+        [InlineData("Tiny.sln")]
+        public void PublishWithBuild_AttachesReleaseAndDebugBinariesSecond(string solution)
         {
-            string project = WriteFiles("Tiny/Tiny.csproj", "Tiny/A.cs");
+            string project = WriteFiles("Tiny/Tiny/Tiny.csproj", "Tiny/Tiny/A.cs");
+            File.WriteAllText(Path.Combine(m_root, "Tiny/Tiny.sln"), string.Format("Microsoft Visual Studio Solution File, Format Version 12.00\nProject(\"{{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}}\") = \"Tiny\", \"Tiny\\Tiny.csproj\", \"{0}\"\nEndProject\nGlobal\n"
+                + "GlobalSection(SolutionConfigurationPlatforms) = preSolution\nDebug|Any CPU = Debug|Any CPU\nRelease|Any CPU = Release|Any CPU\nEndGlobalSection\n"
+                + "GlobalSection(ProjectConfigurationPlatforms) = postSolution\n{0}.Debug|Any CPU.Build.0 = Debug|Any CPU\n{0}.Release|Any CPU.Build.0 = Release|Any CPU\nEndGlobalSection\nEndGlobal", Guid.Empty.ToString("B")));
             File.WriteAllText(project, "<Project xmlns=\"http://schemas.microsoft.com/developer/msbuild/2003\"><PropertyGroup>"
                 + "<OutputType>Library</OutputType><OutputPath>bin\\$(Configuration)\\</OutputPath></PropertyGroup><ItemGroup>"
                 + "<Compile Include=\"A.cs\" /></ItemGroup><Import Project=\"$(MSBuildToolsPath)\\Microsoft.CSharp.targets\" /></Project>");
-            SmartContent content = Insert(Fill(project, false, true));
+            SmartContent content = Insert(Fill(Path.Combine(m_root, "Tiny", solution), false, true));
             string html = m_plugin.GeneratePublishHtml(content, null);
             Assert.Equal(new[] { "Tiny.zip", "Tiny_binaries.zip" }, content.Files.Filenames);
             Assert.Equal(new[] { "Debug/Tiny.dll", "Release/Tiny.dll" }, Entries(content, 1));
