@@ -149,7 +149,7 @@ namespace VisualStudioSolutionUploader
 			string tempPath = Path.GetTempPath();
 			// From SolutionZipFile "Blog.zip" this gives BuildZipFile "Blog_binaries.zip" and the
 			// folder %TEMP%\Blog_binaries.
-			string tempBuildFilename = Path.Combine(tempPath, Path.GetFileNameWithoutExtension(settings.BuildZipFile));
+			string tempBuildPath = Path.Combine(tempPath, Path.GetFileNameWithoutExtension(settings.BuildZipFile));
 
 			// MSBuild path
 			string msBuildPath = String.Format(@"C:\Windows\Microsoft.NET\Framework\{0}\MSBuild.exe", "v2.0.50727");
@@ -157,8 +157,8 @@ namespace VisualStudioSolutionUploader
 			string msBuildArguments = string.Format("\"{0}\" /p:Configuration=Release ", settings.SelectedSolution);
 
 			// create the temp build directory
-			if (!Directory.Exists(tempBuildFilename))
-				Directory.CreateDirectory(tempBuildFilename);
+			if (!Directory.Exists(tempBuildPath))
+				Directory.CreateDirectory(tempBuildPath);
 
 			// this is the program we are going to use to build the solution
 			ProcessStartInfo info = new ProcessStartInfo(
@@ -167,7 +167,7 @@ namespace VisualStudioSolutionUploader
 			// The working directory does not decide where MSBuild puts output, because the
 			// solution path is absolute; the output is collected from each bin folder under the
 			// solution's folder afterwards.
-			info.WorkingDirectory = tempBuildFilename;
+			info.WorkingDirectory = tempBuildPath;
 			info.CreateNoWindow = true;
 			info.WindowStyle = ProcessWindowStyle.Hidden;
 
@@ -193,10 +193,10 @@ namespace VisualStudioSolutionUploader
 
 			// now toss it all into temp and return a path to it; each project builds into its own bin
 			foreach (string binDirectory in Directory.GetDirectories(Path.GetDirectoryName(settings.SelectedSolution), "bin", SearchOption.AllDirectories))
-				CopyBuildToTemp(binDirectory, tempBuildFilename);
+				CopyBuildToTemp(binDirectory, tempBuildPath);
 
 			// update user profile
-			settings.BuildPath = tempBuildFilename;
+			settings.BuildPath = tempBuildPath;
 
 			// return
 			return settings.BuildPath;
@@ -206,15 +206,15 @@ namespace VisualStudioSolutionUploader
 		{
 			// Each child of bin, such as Release or Debug, becomes its own folder; only files
 			// directly inside it are copied.
-			foreach (string tempBuildConfigPath in Directory.GetDirectories(solutionBuildDirectory))
+			foreach (string buildConfigPath in Directory.GetDirectories(solutionBuildDirectory))
 			{
 				// create a path for temp dir; consists of temp path + config
-				string tempConfigPath = Path.Combine(tempPathToSave, Path.GetFileName(tempBuildConfigPath));
+				string tempConfigPath = Path.Combine(tempPathToSave, Path.GetFileName(buildConfigPath));
 				if (!Directory.Exists(tempConfigPath))
 					Directory.CreateDirectory(tempConfigPath);
 
-				// build config path = tempBuildConfigPath (where the solution was built)
-				string[] files = Directory.GetFiles(tempBuildConfigPath);
+				// buildConfigPath is where the solution was built
+				string[] files = Directory.GetFiles(buildConfigPath);
 				foreach (string file in files)
 					File.Copy(file, Path.Combine(tempConfigPath, Path.GetFileName(file)), true);
 			}
